@@ -16,6 +16,17 @@ namespace AnalystService
   using System.Runtime.InteropServices;
 
 
+  /// <summary>
+  /// The coclass interface: `new ConMan()` creates a ConManClass through COM activation. It carries
+  /// the Guid of the default interface IPoliceMan and adds the Init and Shutdown events.
+  /// </summary>
+  [ComImport]
+  [Guid("FD6CC32E-98B9-11D1-950D-00805F298269")]
+  [CoClass(typeof(ConManClass))]
+  public interface ConMan : IPoliceMan, IComponentMgt_Event
+  {
+  }
+
   // Analyst Plugin Manager
   // This class raises IComponentMgt and IComponentMgt2 events and implements IAnalystLogOut and IAnalystLicense
   [ComImportAttribute()]
@@ -144,6 +155,17 @@ namespace AnalystService
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     public virtual extern int QETQTRAPLicenseAvailable();
+
+    /// <summary>
+    /// These events implement IComponentMgt_Event and IComponentMgt2_Event; the runtime joins a
+    /// subscription to the event provider that the event interface names.
+    /// </summary>
+    public virtual extern event IComponentMgt_InitEventHandler Init;
+    public virtual extern event IComponentMgt_ShutdownEventHandler Shutdown;
+    public virtual extern event IComponentMgt2_GetDependenciesEventHandler GetDependencies;
+    public virtual extern event IComponentMgt2_GetROTRegTypeEventHandler GetROTRegType;
+    public virtual extern event IComponentMgt2_IsSingletonEventHandler IsSingleton;
+    public virtual extern event IComponentMgt2_GetInstNameEventHandler GetInstName;
   };
 
   //C# typelib helper code
@@ -176,6 +198,18 @@ namespace AnalystService
     [MethodImpl(MethodImplOptions.InternalCall)]
     void Shutdown();
   };
+
+  /// <summary>
+  /// The event view of IComponentMgt: subscribing to an event of the COM object creates an
+  /// IComponentMgt_EventProvider over it, whose accessors advise and unadvise the sinks.
+  /// </summary>
+  [ComEventInterface(typeof(IComponentMgt), typeof(IComponentMgt_EventProvider))]
+  [ComVisible(false)]
+  public interface IComponentMgt_Event
+  {
+    event IComponentMgt_InitEventHandler Init;
+    event IComponentMgt_ShutdownEventHandler Shutdown;
+  }
 
   /// <summary>
   /// COM calls back into an instance of this class. Each instance is advised separately and holds
@@ -229,6 +263,9 @@ namespace AnalystService
   /// </summary>
   internal sealed class IComponentMgt_EventProvider : IComponentMgt_Event, IDisposable
   {
+    event IComponentMgt_InitEventHandler IComponentMgt_Event.Init { add { add_Init(value); } remove { remove_Init(value); } }
+    event IComponentMgt_ShutdownEventHandler IComponentMgt_Event.Shutdown { add { add_Shutdown(value); } remove { remove_Shutdown(value); } }
+
     /// <summary>
     /// The sink list and the connection point are either both null (before the first add and after
     /// the last remove) or both set.
@@ -462,6 +499,19 @@ namespace AnalystService
   public delegate void IComponentMgt2_IsSingletonEventHandler(out uint pSFlag);
 
   /// <summary>
+  /// The event view of IComponentMgt2, one event per method, served by IComponentMgt2_EventProvider.
+  /// </summary>
+  [ComEventInterface(typeof(IComponentMgt2), typeof(IComponentMgt2_EventProvider))]
+  [ComVisible(false)]
+  public interface IComponentMgt2_Event
+  {
+    event IComponentMgt2_GetDependenciesEventHandler GetDependencies;
+    event IComponentMgt2_GetROTRegTypeEventHandler GetROTRegType;
+    event IComponentMgt2_IsSingletonEventHandler IsSingleton;
+    event IComponentMgt2_GetInstNameEventHandler GetInstName;
+  }
+
+  /// <summary>
   /// Forwards the four IComponentMgt2 calls to delegates; the add accessor sets at most one of them
   /// per instance.
   /// </summary>
@@ -524,6 +574,11 @@ namespace AnalystService
   /// </summary>
   internal sealed class IComponentMgt2_EventProvider : IComponentMgt2_Event, IDisposable
   {
+    event IComponentMgt2_GetDependenciesEventHandler IComponentMgt2_Event.GetDependencies { add { add_GetDependencies(value); } remove { remove_GetDependencies(value); } }
+    event IComponentMgt2_GetROTRegTypeEventHandler IComponentMgt2_Event.GetROTRegType { add { add_GetROTRegType(value); } remove { remove_GetROTRegType(value); } }
+    event IComponentMgt2_IsSingletonEventHandler IComponentMgt2_Event.IsSingleton { add { add_IsSingleton(value); } remove { remove_IsSingleton(value); } }
+    event IComponentMgt2_GetInstNameEventHandler IComponentMgt2_Event.GetInstName { add { add_GetInstName(value); } remove { remove_GetInstName(value); } }
+
     private System.Collections.ArrayList m_aEventSinkHelpers;
     private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
     private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
