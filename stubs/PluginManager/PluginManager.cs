@@ -88,13 +88,7 @@ namespace PluginManager
     /// </summary>
     public System.Collections.Generic.List<uint> GetDependencies()
     {
-      var answers = new System.Collections.Generic.List<uint>();
-      foreach (AnalystService.IComponentMgt2 sink in ComponentMgt2.Sinks)
-      {
-        sink.GetDependencies(out uint count, IntPtr.Zero);
-        answers.Add(count);
-      }
-      return answers;
+      return Ask(sink => { sink.GetDependencies(out uint count, IntPtr.Zero); return count; });
     }
 
     /// <summary>
@@ -102,13 +96,7 @@ namespace PluginManager
     /// </summary>
     public System.Collections.Generic.List<uint> GetROTRegType()
     {
-      var answers = new System.Collections.Generic.List<uint>();
-      foreach (AnalystService.IComponentMgt2 sink in ComponentMgt2.Sinks)
-      {
-        sink.GetROTRegType(out uint regType);
-        answers.Add(regType);
-      }
-      return answers;
+      return Ask(sink => { sink.GetROTRegType(out uint regType); return regType; });
     }
 
     /// <summary>
@@ -116,13 +104,7 @@ namespace PluginManager
     /// </summary>
     public System.Collections.Generic.List<uint> IsSingleton()
     {
-      var answers = new System.Collections.Generic.List<uint>();
-      foreach (AnalystService.IComponentMgt2 sink in ComponentMgt2.Sinks)
-      {
-        sink.IsSingleton(out uint flag);
-        answers.Add(flag);
-      }
-      return answers;
+      return Ask(sink => { sink.IsSingleton(out uint flag); return flag; });
     }
 
     /// <summary>
@@ -130,12 +112,17 @@ namespace PluginManager
     /// </summary>
     public System.Collections.Generic.List<string> GetInstName()
     {
-      var answers = new System.Collections.Generic.List<string>();
+      return Ask(sink => { sink.GetInstName(out string name); return name; });
+    }
+
+    /// <summary>
+    /// Puts one query to every advised IComponentMgt2 sink and collects the answers in cookie order.
+    /// </summary>
+    private System.Collections.Generic.List<T> Ask<T>(Func<AnalystService.IComponentMgt2, T> query)
+    {
+      var answers = new System.Collections.Generic.List<T>();
       foreach (AnalystService.IComponentMgt2 sink in ComponentMgt2.Sinks)
-      {
-        sink.GetInstName(out string name);
-        answers.Add(name);
-      }
+        answers.Add(query(sink));
       return answers;
     }
   }
