@@ -267,8 +267,8 @@ namespace AnalystService
     event IComponentMgt_ShutdownEventHandler IComponentMgt_Event.Shutdown { add { add_Shutdown(value); } remove { remove_Shutdown(value); } }
 
     /// <summary>
-    /// The sink list and the connection point are either both null (before the first add and after
-    /// the last remove) or both set.
+    /// The sink list and the connection point are either both null (before the first add, and after
+    /// the last remove or Dispose) or both set.
     /// </summary>
     private System.Collections.ArrayList m_aEventSinkHelpers;
     private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
@@ -434,11 +434,20 @@ namespace AnalystService
     }
 
     /// <summary>
-    /// Only finalization is suppressed; advised sinks and the connection point are left as they
-    /// are, and only the remove accessors unadvise and release.
+    /// Unadvises every sink still advised and releases the connection point, as the last remove
+    /// does, then suppresses finalization.
     /// </summary>
     public void Dispose()
     {
+      lock (this)
+        if (m_ConnectionPoint != null)
+        {
+          foreach (IComponentMgt_SinkHelper sinkHelper in m_aEventSinkHelpers)
+            m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+          m_ConnectionPoint = null;
+          m_aEventSinkHelpers = null;
+        }
       GC.SuppressFinalize(this);
     }
   }
@@ -848,10 +857,20 @@ namespace AnalystService
     }
 
     /// <summary>
-    /// Only suppresses finalization; sinks stay advised until they are removed.
+    /// Unadvises every sink still advised and releases the connection point, then suppresses
+    /// finalization.
     /// </summary>
     public void Dispose()
     {
+      lock (this)
+        if (m_ConnectionPoint != null)
+        {
+          foreach (IComponentMgt2_SinkHelper sinkHelper in m_aEventSinkHelpers)
+            m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+          m_ConnectionPoint = null;
+          m_aEventSinkHelpers = null;
+        }
       GC.SuppressFinalize(this);
     }
   }
