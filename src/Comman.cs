@@ -275,19 +275,13 @@ namespace AnalystService
     private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
 
     /// <summary>
-    /// Looks up the connection point for the interface id built below. If FindConnectionPoint
+    /// Looks up the connection point for IComponentMgt's interface id. If FindConnectionPoint
     /// throws, m_ConnectionPoint stays null, so the next add tries again.
     /// </summary>
     private void Init()
     {
-      System.Runtime.InteropServices.ComTypes.IConnectionPoint retObj = null;
-      // Guid(byte[]) reads the first three fields (four, two and two bytes) as little-endian, so
-      // the array order differs from the written form of the id.
-      Guid g = new Guid(new byte[]{
-              0x72, 0xe5, 0x84, 0xbc, 0xfc, 0x97, 0xd1, 0x11, 0xa6, 0xc4, 0x0,
-              0x80, 0x5f, 0xd9, 0x12, 0xce});
-      m_ConnectionPointContainer.FindConnectionPoint(ref g, out retObj);
-      m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)retObj;
+      Guid g = typeof(IComponentMgt).GUID;
+      m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
       // The list is created here together with the connection point, which keeps the
       // both-null-or-both-set rule.
       m_aEventSinkHelpers = new System.Collections.ArrayList();
@@ -593,17 +587,13 @@ namespace AnalystService
     private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
 
     /// <summary>
-    /// The connection point id comes from this byte table. A lookup failure leaves the provider
-    /// unconnected, so the next add retries.
+    /// The connection point id is IComponentMgt2's interface id. A lookup failure leaves the
+    /// provider unconnected, so the next add retries.
     /// </summary>
     private void Init()
     {
-      System.Runtime.InteropServices.ComTypes.IConnectionPoint retObj = null;
-      Guid g = new Guid(new byte[]{
-              0x62, 0x3b, 0x41, 0xa2, 0x6c, 0x32, 0xd4, 0x11, 0x80, 0xe1, 0x0,
-              0xc0, 0x4f, 0x23, 0x20, 0x18});
-      m_ConnectionPointContainer.FindConnectionPoint(ref g, out retObj);
-      m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)retObj;
+      Guid g = typeof(IComponentMgt2).GUID;
+      m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
       m_aEventSinkHelpers = new System.Collections.ArrayList();
     }
 
