@@ -303,8 +303,7 @@ namespace AnalystService
         IComponentMgt_SinkHelper sinkHelper = new IComponentMgt_SinkHelper();
         // Advise runs before the delegate is stored. A callback arriving in between finds a null
         // delegate and does nothing.
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_InitDelegate = handler;
         // If Advise throws, this line is never reached, so the list never holds a sink without a
         // cookie.
@@ -371,8 +370,7 @@ namespace AnalystService
         if (m_ConnectionPoint == null)
           Init();
         IComponentMgt_SinkHelper sinkHelper = new IComponentMgt_SinkHelper();
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_ShutdownDelegate = handler;
         m_aEventSinkHelpers.Add(sinkHelper);
       }
@@ -598,8 +596,8 @@ namespace AnalystService
     }
 
     /// <summary>
-    /// Lazily connects, advises a new sink, then stores the cookie and handler under the provider
-    /// lock.
+    /// Lazily connects, advises a new sink into its cookie, then stores the handler under the
+    /// provider lock.
     /// </summary>
     public void add_GetDependencies(IComponentMgt2_GetDependenciesEventHandler handler)
     {
@@ -609,8 +607,7 @@ namespace AnalystService
         if (m_ConnectionPoint == null)
           Init();
         IComponentMgt2_SinkHelper sinkHelper = new IComponentMgt2_SinkHelper();
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_GetDependenciesDelegate = handler;
         m_aEventSinkHelpers.Add(sinkHelper);
       }
@@ -671,8 +668,7 @@ namespace AnalystService
         if (m_ConnectionPoint == null)
           Init();
         IComponentMgt2_SinkHelper sinkHelper = new IComponentMgt2_SinkHelper();
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_GetROTRegTypeDelegate = handler;
         m_aEventSinkHelpers.Add(sinkHelper);
       }
@@ -730,8 +726,7 @@ namespace AnalystService
         if (m_ConnectionPoint == null)
           Init();
         IComponentMgt2_SinkHelper sinkHelper = new IComponentMgt2_SinkHelper();
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_IsSingletonDelegate = handler;
         m_aEventSinkHelpers.Add(sinkHelper);
       }
@@ -789,8 +784,7 @@ namespace AnalystService
         if (m_ConnectionPoint == null)
           Init();
         IComponentMgt2_SinkHelper sinkHelper = new IComponentMgt2_SinkHelper();
-        int cookie = 0; m_ConnectionPoint.Advise(sinkHelper, out cookie);
-        sinkHelper.m_dwCookie = cookie;
+        m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
         sinkHelper.m_GetInstNameDelegate = handler;
         m_aEventSinkHelpers.Add(sinkHelper);
       }
