@@ -332,7 +332,7 @@ namespace AnalystService
           {
             IComponentMgt_SinkHelper sinkHelper = (IComponentMgt_SinkHelper)m_aEventSinkHelpers[i];
             // Sinks made for Shutdown have a null Init delegate and are skipped here.
-            if ((sinkHelper.m_InitDelegate != null) && (sinkHelper.m_InitDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_InitDelegate != null) && sinkHelper.m_InitDelegate.Equals(handler))
             {
               // The loop breaks right after RemoveAt, so the shifted indexes are never read.
               m_aEventSinkHelpers.RemoveAt(i);
@@ -345,7 +345,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
@@ -394,7 +393,7 @@ namespace AnalystService
           for (int i = 0; i < cEventSinkHelpers; i++)
           {
             IComponentMgt_SinkHelper sinkHelper = (IComponentMgt_SinkHelper)m_aEventSinkHelpers[i];
-            if ((sinkHelper.m_ShutdownDelegate != null) && (sinkHelper.m_ShutdownDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_ShutdownDelegate != null) && sinkHelper.m_ShutdownDelegate.Equals(handler))
             {
               m_aEventSinkHelpers.RemoveAt(i);
               m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -403,7 +402,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
@@ -632,7 +630,7 @@ namespace AnalystService
           for (int i = 0; i < cEventSinkHelpers; i++)
           {
             IComponentMgt2_SinkHelper sinkHelper = (IComponentMgt2_SinkHelper)m_aEventSinkHelpers[i];
-            if ((sinkHelper.m_GetDependenciesDelegate != null) && (sinkHelper.m_GetDependenciesDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_GetDependenciesDelegate != null) && sinkHelper.m_GetDependenciesDelegate.Equals(handler))
             {
               m_aEventSinkHelpers.RemoveAt(i);
               m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -644,7 +642,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
@@ -693,7 +690,7 @@ namespace AnalystService
           for (int i = 0; i < cEventSinkHelpers; i++)
           {
             IComponentMgt2_SinkHelper sinkHelper = (IComponentMgt2_SinkHelper)m_aEventSinkHelpers[i];
-            if ((sinkHelper.m_GetROTRegTypeDelegate != null) && (sinkHelper.m_GetROTRegTypeDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_GetROTRegTypeDelegate != null) && sinkHelper.m_GetROTRegTypeDelegate.Equals(handler))
             {
               m_aEventSinkHelpers.RemoveAt(i);
               m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -702,7 +699,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
@@ -751,7 +747,7 @@ namespace AnalystService
           for (int i = 0; i < cEventSinkHelpers; i++)
           {
             IComponentMgt2_SinkHelper sinkHelper = (IComponentMgt2_SinkHelper)m_aEventSinkHelpers[i];
-            if ((sinkHelper.m_IsSingletonDelegate != null) && (sinkHelper.m_IsSingletonDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_IsSingletonDelegate != null) && sinkHelper.m_IsSingletonDelegate.Equals(handler))
             {
               m_aEventSinkHelpers.RemoveAt(i);
               m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -760,7 +756,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
@@ -809,7 +804,7 @@ namespace AnalystService
           for (int i = 0; i < cEventSinkHelpers; i++)
           {
             IComponentMgt2_SinkHelper sinkHelper = (IComponentMgt2_SinkHelper)m_aEventSinkHelpers[i];
-            if ((sinkHelper.m_GetInstNameDelegate != null) && (sinkHelper.m_GetInstNameDelegate.Equals(handler) == true))
+            if ((sinkHelper.m_GetInstNameDelegate != null) && sinkHelper.m_GetInstNameDelegate.Equals(handler))
             {
               m_aEventSinkHelpers.RemoveAt(i);
               m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -818,7 +813,6 @@ namespace AnalystService
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
-                break;
               }
               break;
             }
