@@ -216,7 +216,7 @@ namespace AnalystService
   /// the delegate for one handler.
   /// </summary>
   [ClassInterface(ClassInterfaceType.None)]
-  [TypeLibType((TypeLibTypeFlags.FHidden))]
+  [TypeLibType(TypeLibTypeFlags.FHidden)]
   public sealed class IComponentMgt_SinkHelper : IComponentMgt
   {
     /// <summary>
@@ -515,7 +515,7 @@ namespace AnalystService
   /// per instance.
   /// </summary>
   [ClassInterface(ClassInterfaceType.None)]
-  [TypeLibType((TypeLibTypeFlags.FHidden))]
+  [TypeLibType(TypeLibTypeFlags.FHidden)]
   public sealed class IComponentMgt2_SinkHelper : IComponentMgt2
   {
     public int m_dwCookie;

@@ -5,8 +5,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-// "FD6CC32E-98B9-11D1-950D-00805F298269"
-
 namespace AnalystService
 {
     #region IPoliceMan (Remote)
